@@ -1,5 +1,4 @@
 using Cute;
-using DearImGuiInjection;
 using Elements;
 using Elements.Battle;
 using Elements.Battle.Core;

@@ -1,4 +1,3 @@
-using DearImGuiInjection;
 using Elements;
 using Elements.Battle;
 using Elements.Battle.Core;

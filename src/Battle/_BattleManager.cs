@@ -2,9 +2,6 @@ namespace _Elements.Battle;
 
 using HarmonyLib;
 
-using Il2CppSystem.Reflection;
-using Il2CppSystem.Text;
-
 using PrincessStudioDefinition;
 using PrincessStudioDefinition.Models.Battle;
 using PrincessStudioDefinition.Utility;
@@ -15,8 +12,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using UnityEngine;
-
-using static Il2CppSystem.Reflection.BindingFlags;
 
 using Exception = System.Exception;
 using Task = System.Threading.Tasks.Task;
@@ -141,9 +136,10 @@ public class _BattleManager
     private static Boolean Init()
     {
         // Cleared on every battle init so an old breakpoint or pause doesn't carry into the new
-        // battle.
+        // battle, which gets a record of its own.
         break_point = null;
         break_flag = false;
+        BattleDataProcessor.Instances.Add(new BattleData { InBattle = true, RandomSeed = global::Elements.Battle.BattleManager.RandomSeed });
         return true;
     }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Elements;
 using Elements.Battle;
 using Elements.Battle.Core;
-using Elements.Battle.Core.ActionParameter;
 using HarmonyLib;
 using PrincessStudioDefinition;
 using UnityEngine;
