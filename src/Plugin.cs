@@ -14,9 +14,11 @@ using System.Runtime.InteropServices;
 /// The plug-in's start: the loader calls Load(), which sets up what the patches read and applies
 /// every patch.
 /// </summary>
-[BepInPlugin("battle.record.patches", "Battle record patches", "1.0.0")]
+[BepInPlugin(Guid, "Battle record patches", "1.0.0")]
 public class Plugin : BasePlugin
 {
+    private const String Guid = "battle.record.patches";
+
     public override void Load()
     {
         // The auto-UB state that _BattleLog reads: pressed flags, per-slot queues of press indexes
@@ -25,7 +27,7 @@ public class Plugin : BasePlugin
         Localization.dictionary["autoub_queues"] = Handle(Enumerable.Range(0, 6).Select(_ => new Queue<Int32>()).ToArray());
         Localization.dictionary["autoub_details"] = Handle(new List<Tuple<Int32, Int32>>());
 
-        new Harmony("battle.record.patches").PatchAll(typeof(Plugin).Assembly);
+        new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
     }
 
     private static List<String> Handle(Object target) => new() { GCHandle.ToIntPtr(GCHandle.Alloc(target)).ToInt64().ToString() };
