@@ -97,7 +97,7 @@ public class _UnitActionController
             Unitid = is_other ? __instance.Owner.UnitId + 500000 : __instance.Owner.UnitId,
             ActionType = _action.ActionType.ToString(),
 
-            TargetNames = new() { is_other ? target_name + PrincessStudioDefinition.Utility.StringEx.GetLocalizedValue("parenthesized_enemy") : target_name },
+            TargetNames = new() { _target.Owner.IsOther ? target_name + PrincessStudioDefinition.Utility.StringEx.GetLocalizedValue("parenthesized_enemy") : target_name },
 
             Result = UnitActionExecData.ActionState.Success,
         });

@@ -236,7 +236,8 @@ public class BattleRecordTests
         Assert.Equal((800100, "Wyvern (enemy)"), (boss.Unitid, boss.UnitName));
         // 100 + 10 × level 100 + 1.5 × atk 500, for a physical damage action; a missing row gives the placeholder.
         Assert.Equal(new[] { "Slash for 1850", "咕咕咕" }, ally.Actions.Select(a => a.Describe));
-        Assert.Equal(new[] { "Wyvern" }, ally.Actions[0].TargetNames);
+        // The target's own side gives the suffix, not the acting unit's.
+        Assert.Equal(new[] { "Wyvern (enemy)" }, ally.Actions[0].TargetNames);
     }
 
     [Fact]
