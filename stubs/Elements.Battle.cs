@@ -163,7 +163,8 @@ namespace Elements.Battle.Core
         public BattleManager battleManager => unitController.battleManager;
 
         /// <summary>Lowers HP and returns the damage applied.</summary>
-        public long setDamageImpl(DamageData _damageData)
+        /// <summary>Applies a hit whose critical roll SetDamage has made; the stand-in applies no critical multiplier.</summary>
+        public long setDamageImpl(DamageData _damageData, bool _critical)
         {
             var damage = System.Math.Min(_damageData.Damage, unitController.ComponentParameter.Hp);
             unitController.ComponentParameter.Hp -= damage;
@@ -176,7 +177,9 @@ namespace Elements.Battle.Core
             Il2CppSystem.Func<int, float, int> _upperLimitFunc = null, float _energyChargeMultiple = 1,
             System.Collections.Generic.Dictionary<eStateIconType, System.Collections.Generic.List<UnitCtrl>> _usedChargeEnergyByReceiveDamage = null)
         {
-            var damage = setDamageImpl(_damageData);
+            var critical = BattleUtil.LessThanOrApproximately(BattleManager.Random(0f, 1f), _damageData.CriticalRate) &&
+                _damageData.CriticalDamageRate != 0f && _damageData.CriticalRate != 0f;
+            var damage = setDamageImpl(_damageData, critical);
             battleManager.battleLog.AppendBattleLog(eBattleLogType.Damage, 0, damage, unitController.ComponentParameter.Hp, 0,
                 _actionId, 1, 1, _damageData.Source, unitController);
         }

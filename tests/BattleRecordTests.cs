@@ -107,6 +107,10 @@ public class BattleRecordTests
         host.Boss.ComponentDamageControl.SetDamage(new DamageData { Target = host.Head, Source = host.Ally, Damage = 100, CriticalRate = rate, CriticalDamageRate = damageRate, ActionType = eActionType.Attack, DamageType = DamageData.eDamageType.Physics, IsLogBarrierCritical = logBarrierCritical }, true, 0);
 
         Assert.Equal(critical, host.Record.Damages.Single().Damage.IsCritical);
+        // Recording takes the game's own roll and draws nothing more from the battle's sequence.
+        var sequence = new Random(Host.Seed);
+        sequence.NextDouble();
+        Assert.Equal((float)sequence.NextDouble(), BattleManager.Random(0f, 1f));
     }
 
     [Fact]

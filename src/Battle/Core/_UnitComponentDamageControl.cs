@@ -18,16 +18,19 @@ namespace _Elements.Battle.Core;
 public class _UnitComponentDamageControl
 {
     /// <summary>
-    /// Holds the latest setDamageImpl result until the SetDamage postfix reads and clears it.
+    /// Holds the latest setDamageImpl result and the game's critical roll for it until the SetDamage
+    /// postfix reads and clears them.
     /// </summary>
     public static long? Num { get; private set; }
+    public static bool Critical { get; private set; }
     public static int? Duration { get; set; }
 
     [HarmonyPatch(typeof(UnitComponentDamageControl), nameof(UnitComponentDamageControl.setDamageImpl))]
     [HarmonyPostfix]
-    public static void SetDamageImpl(long __result)
+    public static void SetDamageImpl(long __result, bool _critical)
     {
         Num = __result;
+        Critical = _critical;
     }
 
     [HarmonyPatch(typeof(UnitComponentDamageControl), nameof(UnitComponentDamageControl.SetDamage))]
@@ -59,12 +62,8 @@ public class _UnitComponentDamageControl
         float _energyChargeMultiple = 1,
         System.Collections.Generic.Dictionary<eStateIconType, System.Collections.Generic.List<UnitCtrl>> _usedChargeEnergyByReceiveDamage = null)
     {
-        var isCritical = false;
-        // A hit counts as critical only if the roll is within CriticalRate and both rates are
-        // nonzero.
-        if (BattleUtil.LessThanOrApproximately(BattleManager.Random(0.0f, 1f), _damageData.CriticalRate) &&
-            _damageData.CriticalDamageRate != 0.0 && _damageData.CriticalRate != 0.0)
-            isCritical = true;
+        // The game's own critical roll, as SetDamage handed it to setDamageImpl.
+        var isCritical = Critical;
 
         var isLogBarrierCritical = false;
         // Only attack actions check the barrier-critical states. The physics and magic states each
@@ -99,7 +98,8 @@ public class _UnitComponentDamageControl
         }, _actionId, Mathf.RoundToInt(60f * (int.Parse(Localization.dictionary["time_limit"][0]) - __instance.battleManager.TimeLimit)),
             __instance?.unitController.IsOther, _damageData.Source?.IsOther);
         
-        // Cleared so the next hit does not reuse this value.
+        // Cleared so the next hit does not reuse these values.
         Num = null;
+        Critical = false;
     }
 }
