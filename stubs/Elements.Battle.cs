@@ -162,8 +162,10 @@ namespace Elements.Battle.Core
 
         public BattleManager battleManager => unitController.battleManager;
 
-        /// <summary>Lowers HP and returns the damage applied.</summary>
-        /// <summary>Applies a hit whose critical roll SetDamage has made; the stand-in applies no critical multiplier.</summary>
+        /// <summary>
+        /// Lowers HP and returns the damage applied, for a hit whose critical roll SetDamage has made;
+        /// the stand-in applies no critical multiplier.
+        /// </summary>
         public long setDamageImpl(DamageData _damageData, bool _critical)
         {
             var damage = System.Math.Min(_damageData.Damage, unitController.ComponentParameter.Hp);
