@@ -5,7 +5,7 @@ using UnityEngine;
 namespace _Cute;
 
 [HarmonyPatch]
-internal class _DownloadSchedular
+internal class _DownloadScheduler
 {
     private const int PARALLEL_COUNTS = 8192;
 
