@@ -29,11 +29,11 @@ public class _UnitActionController
         var skill = __instance.skillDictionary[skillId];
 
         // Source names are cached per unit id. TryAdd keeps the first name stored for an id.
-        if (!((BattleData)BattleDataProcessor.Instance).SourceOwnerUnitIds.TryGetValue(__instance.Owner.UnitId, out var unitname))
+        if (!BattleDataProcessor.Instance.SourceOwnerUnitIds.TryGetValue(__instance.Owner.UnitId, out var unitname))
         {
             unitname = PrincessStudioDefinition.Utility.Utils.CacheSearchName(__instance.Owner.UnitId);
 
-            ((BattleData)BattleDataProcessor.Instance).SourceOwnerUnitIds.TryAdd(__instance.Owner.UnitId, unitname);
+            BattleDataProcessor.Instance.SourceOwnerUnitIds.TryAdd(__instance.Owner.UnitId, unitname);
         }
 
         // Enemy ids below 1000000 are shifted by 500000 so they don't collide with an allied unit
@@ -61,25 +61,25 @@ public class _UnitActionController
     public static Boolean ExecAction(global::Elements.UnitActionController __instance, global::Elements.Battle.Core.ActionParameter _action, global::Elements.Skill _skill, global::Elements.BasePartsData _target)
     {
         // If the owner has no level entry for its current skill id, the unit's own level is used.
-        var level = __instance.Owner.SkillLevels.TryGetValue(__instance.Owner.CurrentSkillId, out var l) ? l : Convert.ToInt32((Int32)__instance.Owner.ComponentParameter.Level);
+        var level = __instance.Owner.SkillLevels.TryGetValue(__instance.Owner.CurrentSkillId, out var l) ? l : (Int32)__instance.Owner.ComponentParameter.Level;
 
         var is_other = __instance.Owner?.IsOther == true && __instance.Owner.UnitId < 1000000;
 
         // When no master row matches, a null action is cached, and Describe falls back to the
         // placeholder text. SingleOrDefault throws if two rows share the id.
-        if (!((BattleData)BattleDataProcessor.Instance).ActionIds.TryGetValue(_action.ActionId, out var action))
+        if (!BattleDataProcessor.Instance.ActionIds.TryGetValue(_action.ActionId, out var action))
         {
             action = MasterDataContext.Instance.SkillActions.SingleOrDefault(s => s.ActionId == _action.ActionId);
 
-            ((BattleData)BattleDataProcessor.Instance).ActionIds.TryAdd(_action.ActionId, action);
+            BattleDataProcessor.Instance.ActionIds.TryAdd(_action.ActionId, action);
         }
 
         // Target names are kept in a cache separate from source names.
-        if (!((BattleData)BattleDataProcessor.Instance).TargetOwnerUnitIds.TryGetValue(_target.Owner.UnitId, out var target_name))
+        if (!BattleDataProcessor.Instance.TargetOwnerUnitIds.TryGetValue(_target.Owner.UnitId, out var target_name))
         {
             target_name = PrincessStudioDefinition.Utility.Utils.CacheSearchName(_target.Owner.UnitId);
 
-            ((BattleData)BattleDataProcessor.Instance).TargetOwnerUnitIds.TryAdd(_target.Owner.UnitId, target_name);
+            BattleDataProcessor.Instance.TargetOwnerUnitIds.TryAdd(_target.Owner.UnitId, target_name);
         }
 
         // The owner id gets the same enemy offset as StartAction, so each action lines up with

@@ -15,7 +15,7 @@ public class _UnitCtrl
     {
         // Auto-skip applies only while background mode is on, the instance count equals the count
         // stored with the flag, and the current battle is in progress.
-        if (BattleDataProcessor.BackgroundMode.Item1 && BattleDataProcessor.Instances.Count == BattleDataProcessor.BackgroundMode.Item2 && ((BattleData)BattleDataProcessor.Instance).InBattle)
+        if (BattleDataProcessor.BackgroundMode.Item1 && BattleDataProcessor.Instances.Count == BattleDataProcessor.BackgroundMode.Item2 && BattleDataProcessor.Instance.InBattle)
         {
             if (__instance.battleManager.BattleReady)
             {

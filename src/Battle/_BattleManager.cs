@@ -43,10 +43,10 @@ public class _BattleManager
         // non-critical damage (dealt minus critical), 2 is critical, 3 is expected, and 4 is the
         // random seed. They pass through the replacing AppendBattleLog, so they reach OnReceiveLog
         // too.
-        __instance.battleLog.AppendBattleLog(global::Elements.eBattleLogType.SystemNotification, 1, ((BattleData)BattleDataProcessor.Instance).TotalDealtDamage - ((BattleData)BattleDataProcessor.Instance).TotalCriticalDamage, 0L, 0, 0, 1, 1, null, null);
-        __instance.battleLog.AppendBattleLog(global::Elements.eBattleLogType.SystemNotification, 2, ((BattleData)BattleDataProcessor.Instance).TotalCriticalDamage, 0L, 0, 0, 1, 1, null, null);
-        __instance.battleLog.AppendBattleLog(global::Elements.eBattleLogType.SystemNotification, 3, ((BattleData)BattleDataProcessor.Instance).TotalExpectedDamage, 0L, 0, 0, 1, 1, null, null);
-        __instance.battleLog.AppendBattleLog(global::Elements.eBattleLogType.SystemNotification, 4, (Int64)((BattleData)BattleDataProcessor.Instance).RandomSeed, 0L, 0, 0, 1, 1, null, null);
+        __instance.battleLog.AppendBattleLog(global::Elements.eBattleLogType.SystemNotification, 1, BattleDataProcessor.Instance.TotalDealtDamage - BattleDataProcessor.Instance.TotalCriticalDamage, 0L, 0, 0, 1, 1, null, null);
+        __instance.battleLog.AppendBattleLog(global::Elements.eBattleLogType.SystemNotification, 2, BattleDataProcessor.Instance.TotalCriticalDamage, 0L, 0, 0, 1, 1, null, null);
+        __instance.battleLog.AppendBattleLog(global::Elements.eBattleLogType.SystemNotification, 3, BattleDataProcessor.Instance.TotalExpectedDamage, 0L, 0, 0, 1, 1, null, null);
+        __instance.battleLog.AppendBattleLog(global::Elements.eBattleLogType.SystemNotification, 4, BattleDataProcessor.Instance.RandomSeed, 0L, 0, 0, 1, 1, null, null);
 
         // Captures every unit's id, HP, energy and side. Convert.ToInt32 throws OverflowException
         // if HP exceeds the Int32 range.
