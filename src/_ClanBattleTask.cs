@@ -23,7 +23,7 @@ public class _ClanBattleTask
         var clanTempData = Singleton<ClanBattleTempData>.Instance;
         var questId = clanTempData.BattleTrainingId;
         var phase = clanTempData.BattlePhase;
-        var bossNo = Singleton<ClanBattleTempData>.Instance.BossOrderNum;
+        var bossNo = clanTempData.BossOrderNum;
         var mul = TrialBattleUtility.GetClanBattleBossScore(questId, phase, bossNo);
         _data["damage_result"] = new JsonData(mul * clanTempData.ClanBattleBossRealDamage);
         return true;

@@ -67,14 +67,12 @@ public class _BattleLog
         {
             // A source missing from the unit list, including a null source, is treated as slot 5.
             // Indexes above 5 skip the matching below.
-            var raw_index = __instance.battleManager.Cast<global::Elements.Battle.BattleManager>().UnitList.IndexOf(_source);
+            var slot_index = __instance.battleManager.Cast<global::Elements.Battle.BattleManager>().UnitList.IndexOf(_source);
 
-            if (raw_index == -1) raw_index = 5;
+            if (slot_index == -1) slot_index = 5;
 
-            if (raw_index >= 0 && raw_index <= 5)
+            if (slot_index >= 0 && slot_index <= 5)
             {
-                var outer_index = raw_index;
-
                 // The pressed flags, per-slot queues and details are held by GC handles. Their
                 // pointers are stored as text in the localization dictionary under these keys.
                 var pressed = (GCHandle.FromIntPtr(new IntPtr(Int64.Parse(Localization.dictionary["autoub_pressed"][0]))).Target as global::System.Collections.Generic.List<Boolean>);
@@ -87,13 +85,13 @@ public class _BattleLog
 
                 // The head of this slot's queue is marked pressed only when its scheduled frame
                 // (Item2) equals the current logical frame. Otherwise the queue is left untouched.
-                if (queues[outer_index].Count > 0)
+                if (queues[slot_index].Count > 0)
                 {
-                    var inner_index = queues[outer_index].Peek();
+                    var press_index = queues[slot_index].Peek();
 
-                    if (details[inner_index].Item2 == now)
+                    if (details[press_index].Item2 == now)
                     {
-                        pressed[queues[outer_index].Dequeue()] = true;
+                        pressed[queues[slot_index].Dequeue()] = true;
                     }
                 }
             }

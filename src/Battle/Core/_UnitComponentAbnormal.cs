@@ -86,7 +86,6 @@ internal class _UnitComponentAbnormal
             );
         }
         
-        var damageString = "";
         var damage = 0L;
         
         // MainValue ends up as the last value enumerated, or 0 when the dictionary is empty.
@@ -94,7 +93,6 @@ internal class _UnitComponentAbnormal
         while (enumerator2.MoveNext())
         {
             var keyValue = enumerator2.Current;
-            damageString += keyValue;
             damage = keyValue;
         }
         
