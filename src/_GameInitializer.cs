@@ -15,8 +15,7 @@ public class _GameInitializer
     [HarmonyPatch(typeof(GameInitializer), "InitializeFrameworkServerScheme"), HarmonyPostfix]
     public static void InitializeFrameworkServerScheme()
     {
-        var asmVer = BattleConfigurations._asmVerString;
         CustomPreference._applicationServerUrl =
-            BattleConfigurations._serverRoot + "/" + asmVer + "/";
+            BattleConfigurations._serverRoot + "/" + BattleConfigurations._asmVerString + "/";
     }
 }

@@ -26,12 +26,10 @@ public class _BattleLog
     [HarmonyPostfix]
     public static void AddSendBattleLogCsvPostParam(global::Elements.Battle.BattleLog __instance)
     {
-        var battle_log_list = __instance.battleLogList;
-
         // The processor receives the whole current log list as CSV.
-        var res = __instance.battleLogListToCsv(battle_log_list);
+        var csv = __instance.battleLogListToCsv(__instance.battleLogList);
 
-        BattleDataProcessor.Instance.OnBattleLog(res);
+        BattleDataProcessor.Instance.OnBattleLog(csv);
     }
 
     [HarmonyPatch(typeof(global::Elements.Battle.BattleLog), nameof(global::Elements.Battle.BattleLog.AppendBattleLog))]

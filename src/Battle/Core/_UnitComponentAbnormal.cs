@@ -92,8 +92,7 @@ internal class _UnitComponentAbnormal
         var enumerator2 = _value.Values.GetEnumerator();
         while (enumerator2.MoveNext())
         {
-            var keyValue = enumerator2.Current;
-            damage = keyValue;
+            damage = enumerator2.Current;
         }
         
         // The logical frame is elapsed seconds times 60. For example, a limit of 90 with 89.5 left
